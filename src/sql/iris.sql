@@ -1,0 +1,7 @@
+CREATE TABLE IF NOT EXISTS person (
+  id VARCHAR(32) PRIMARY KEY,
+  name VARCHAR(64) NOT NULL,
+  left_code TEXT,
+  right_code TEXT,
+  permission TINYINT NOT NULL DEFAULT 0
+) DEFAULT CHARSET = utf8mb4;
