@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -21,6 +22,9 @@ namespace irisRefactor.FrmService
             panel1.Controls.Add(label6);
             Controls.Add(picLive);
             Controls.Add(panel1);
+            //提示面板由其他线程显示或隐藏：句柄在界面线程上创建，布局也回到界面线程
+            IntPtr handle = label6.Handle;
+            panel1.VisibleChanged += (sender, e) => { if (InvokeRequired) BeginInvoke(new Action(PerformLayout)); };
             FormClosing += (sender, e) => ProMemory.cameraController.CloseCamera();
         }
 

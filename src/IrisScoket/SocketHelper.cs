@@ -207,6 +207,7 @@ namespace irisRefactor.IrisScoket
                     if(updatePermissionResult != 0)
                     {                        
                         myClientSocket.Send(Encoding.ASCII.GetBytes("fail"));
+                        myClientSocket.Close();
                         return;
                     }
                 }
@@ -231,7 +232,7 @@ namespace irisRefactor.IrisScoket
         public static void updateDatabase()
         {
             int ret = -1;
-            string importResult = "";
+            string importResult = "fail";
             try
             {
                 //连接数据库

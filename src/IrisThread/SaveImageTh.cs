@@ -39,7 +39,7 @@ namespace irisRefactor.IrisThread
 
             //在界面线程中显示
             PictureBox picLive = ProMemory.formType == "2" ? Form2.GetInstance().picLive : Form1.GetInstance().picLive;
-            picLive.BeginInvoke(new Action(() => { if (ProMemory.findingEyes) picLive.Image = bmp; }));
+            picLive.BeginInvoke(new Action(() => { if (ProMemory.findingEyes && ProMemory.m_bGrabbing) picLive.Image = bmp; }));
         }
     }
 }
