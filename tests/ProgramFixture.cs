@@ -7,6 +7,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -65,7 +66,9 @@ namespace irisRefactor.Tests
                 byte[] bytes = Encoding.UTF8.GetBytes(msg);
                 client.GetStream().Write(bytes, 0, bytes.Length);
                 client.Client.Shutdown(SocketShutdown.Send);
-                return new StreamReader(client.GetStream()).ReadToEnd();
+                Task<string> reply = new StreamReader(client.GetStream()).ReadToEndAsync();
+                Assert.True(reply.Wait(20000), msg + ": no reply");
+                return reply.Result;
             }
         }
 
