@@ -12,10 +12,10 @@ namespace MvCamCtrl.NET
     public class MyCamera
     {
         public const int MV_OK = 0;
-        public const int MV_E_CALLORDER = -1;
-        public const uint MV_USB_DEVICE = 4;
+        public const uint MV_USB_DEVICE = 1;
+        private const int NotReady = -1;
 
-        public enum MV_CAM_ACQUISITION_MODE { MV_ACQ_MODE_CONTINUOUS = 2 }
+        public enum MV_CAM_ACQUISITION_MODE { MV_ACQ_MODE_CONTINUOUS = 1 }
         public enum MV_CAM_TRIGGER_MODE { MV_TRIGGER_MODE_OFF = 0 }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -68,7 +68,7 @@ namespace MvCamCtrl.NET
 
         public int MV_CC_CreateDevice_NET(ref MV_CC_DEVICE_INFO stDevInfo)
         {
-            return stDevInfo.nTLayerType == MV_USB_DEVICE ? MV_OK : MV_E_CALLORDER;
+            return stDevInfo.nTLayerType == MV_USB_DEVICE ? MV_OK : NotReady;
         }
 
         public int MV_CC_OpenDevice_NET()
@@ -80,7 +80,7 @@ namespace MvCamCtrl.NET
 
         public int MV_CC_SetEnumValue_NET(string strKey, uint nValue)
         {
-            if (!open) return MV_E_CALLORDER;
+            if (!open) return NotReady;
             enumValues[strKey] = nValue;
             return MV_OK;
         }
@@ -100,7 +100,7 @@ namespace MvCamCtrl.NET
 
         public int MV_CC_StartGrabbing_NET()
         {
-            if (!open || grabbing) return MV_E_CALLORDER;
+            if (!open || grabbing) return NotReady;
             grabbing = true;
             grabThread = new Thread(Grab) { IsBackground = true };
             grabThread.Start();
@@ -109,7 +109,7 @@ namespace MvCamCtrl.NET
 
         public int MV_CC_StopGrabbing_NET()
         {
-            if (!open) return MV_E_CALLORDER;
+            if (!open) return NotReady;
             grabbing = false;
             if (grabThread != null && grabThread != Thread.CurrentThread) grabThread.Join();
             return MV_OK;
