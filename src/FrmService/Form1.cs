@@ -11,9 +11,9 @@ namespace irisRefactor.FrmService
     {
         private static Form1 _form1 = null;
 
-        public PictureBox picLive = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.Zoom, BackColor = Color.Black };
-        public Panel panel1 = new Panel { Dock = DockStyle.Bottom, Height = 80, Visible = false, BackColor = Color.Black };
-        public Label label6 = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Font = new Font(FontFamily.GenericSansSerif, 18F) };
+        public LivePictureBox picLive = new LivePictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.Zoom, BackColor = Color.Black };
+        public LivePanel panel1 = new LivePanel { Dock = DockStyle.Bottom, Height = 80, Visible = false, BackColor = Color.Black };
+        public LiveLabel label6 = new LiveLabel { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Font = new Font(FontFamily.GenericSansSerif, 18F) };
 
         protected Form1()
         {
@@ -22,10 +22,32 @@ namespace irisRefactor.FrmService
             panel1.Controls.Add(label6);
             Controls.Add(picLive);
             Controls.Add(panel1);
-            //提示面板由其他线程显示或隐藏：句柄在界面线程上创建，布局也回到界面线程
+            //提示面板由其他线程显示或隐藏：句柄在界面线程上创建
             IntPtr handle = label6.Handle;
-            panel1.VisibleChanged += (sender, e) => { if (InvokeRequired) BeginInvoke(new Action(PerformLayout)); };
             FormClosing += (sender, e) => ProMemory.cameraController.CloseCamera();
+        }
+
+        //其他线程对这些控件的修改交给窗体的界面线程执行，如同 Windows 的窗口消息
+        private static void OnUiThread(Control control, Action action)
+        {
+            Form form = control.FindForm();
+            if (form != null && form.IsHandleCreated && form.InvokeRequired) form.Invoke(action); else action();
+        }
+
+        public class LivePictureBox : PictureBox
+        {
+            public new Image Image { get { return base.Image; } set { OnUiThread(this, () => base.Image = value); } }
+        }
+
+        public class LivePanel : Panel
+        {
+            public new bool Visible { get { return base.Visible; } set { OnUiThread(this, () => base.Visible = value); } }
+        }
+
+        public class LiveLabel : Label
+        {
+            public override string Text { get { return base.Text; } set { OnUiThread(this, () => base.Text = value); } }
+            public override Color ForeColor { get { return base.ForeColor; } set { OnUiThread(this, () => base.ForeColor = value); } }
         }
 
         public static Form1 GetInstance()
