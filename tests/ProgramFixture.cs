@@ -4,6 +4,7 @@ using MySqlConnector;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -58,11 +59,12 @@ namespace irisRefactor.Tests
             return rows.ToString();
         }
 
-        /// <summary>One message over one TCP connection, as the server sends it; returns the reply.</summary>
-        public static string Send(string msg)
+        /// <summary>One message over one TCP connection, as the server sends it (from the address from); returns the reply.</summary>
+        public static string Send(string msg, string from = "127.0.0.1")
         {
-            using (TcpClient client = new TcpClient("127.0.0.1", Convert.ToInt32(ProMemory.appConfig.DbServerConfig.ListenPort)))
+            using (TcpClient client = new TcpClient(new IPEndPoint(IPAddress.Parse(from), 0)))
             {
+                client.Connect("127.0.0.1", Convert.ToInt32(ProMemory.appConfig.DbServerConfig.ListenPort));
                 byte[] bytes = Encoding.UTF8.GetBytes(msg);
                 client.GetStream().Write(bytes, 0, bytes.Length);
                 client.Client.Shutdown(SocketShutdown.Send);

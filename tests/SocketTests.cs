@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using static irisRefactor.Tests.ProgramFixture;
@@ -76,6 +77,12 @@ namespace irisRefactor.Tests
             Assert.Equal("ok", Send("open"));
             Assert.Equal(opened + 1, DoorSystem.OpenCount);
 
+            //an address that AllowedClientIps doesn't list gets no "ok" and opens nothing
+            string reply = null;
+            Record.Exception(() => reply = Send("open", "127.0.0.2"));
+            Assert.NotEqual("ok", reply);
+            Assert.Equal(opened + 1, DoorSystem.OpenCount);
+
             SetDoorSystemEnable("false");
             try
             {
@@ -144,6 +151,14 @@ namespace irisRefactor.Tests
             Shows("数据库更新成功！");
             Assert.Equal("a1,孙八,BA==,BQ==,0;", Rows(local));
             Assert.Equal("a1,0", CodeList());
+
+            //persons and a permission sent at the same time all land
+            Task<string>[] sends = new[] { "a2", "a3", "a4" }.Select(id => Task.Run(() => Send("addPerson:[{\"id\":\"" + id + "\",\"name\":\"" + id + "\"}]")))
+                .Concat(new[] { Task.Run(() => Send("addPermission:a1")) }).ToArray();
+            Assert.All(sends, send => Assert.Equal("ok", send.Result));
+            WaitFor(() => Rows(local) == "a1,孙八,BA==,BQ==,1;a2,a2,,,0;a3,a3,,,0;a4,a4,,,0;");
+            Thread.Sleep(3500);
+            WaitFor(() => !program.Form.panel1.Visible && !ProMemory.isSyning && ProMemory.findingEyes);
         }
 
         [Fact]

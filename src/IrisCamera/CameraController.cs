@@ -273,7 +273,7 @@ namespace irisRefactor.IrisCamera
                         else
                         {
                             msg += "停止取流成功;";
-                            ProMemory.m_bGrabbing = !ProMemory.m_bGrabbing;
+                            ProMemory.m_bGrabbing = false;
                         }
                     }
 
@@ -282,7 +282,7 @@ namespace irisRefactor.IrisCamera
                     else
                     {
                         msg += "开始取流成功;";
-                        ProMemory.m_bGrabbing = !ProMemory.m_bGrabbing;
+                        ProMemory.m_bGrabbing = true;
 
                         Thread.Sleep(1000);
                     }
@@ -291,15 +291,15 @@ namespace irisRefactor.IrisCamera
 
                 //显示
                 int nDib = 0;
-                if (ProMemory.formType == "1") m_pOperator.Display(Form1.GetInstance().picLive.Handle); else if (ProMemory.formType == "2") m_pOperator.Display(Form2.GetInstance().picLive.Handle);
+                if (ProMemory.formType == "1") nDib = m_pOperator.Display(Form1.GetInstance().picLive.Handle); else if (ProMemory.formType == "2") nDib = m_pOperator.Display(Form2.GetInstance().picLive.Handle);
 
                 if (nDib != 0) LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "DISPLAY：FAIEL");
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, msg);
                 ProMemory.findingEyes = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "StartGrabbingError");
+                LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "StartGrabbingError：" + e);
             }
         }
 

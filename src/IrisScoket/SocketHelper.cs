@@ -22,6 +22,8 @@ namespace irisRefactor.IrisScoket
         private static string dataFromOffline = "";
         private static string dataFromServer = "";
         private static int updatePermissionResult = 0;
+        //数据库更新一次只做一个：上面的数据和结果、数据库连接都是共用的
+        private static object dbLock = new object();
 
         private List<Socket> allClientSocket = new List<Socket>();
         private List<string> allClientIp = new List<string>();
@@ -60,11 +62,19 @@ namespace irisRefactor.IrisScoket
                 IPAddress ip = ((IPEndPoint)clientSocket.RemoteEndPoint).Address;
                 ////端口号
                 int port = ((IPEndPoint)clientSocket.RemoteEndPoint).Port;
+                //只接受设置中列出的地址（中心服务器、离线采集端）的指令
+                if (!ConfigHelper.GetAppConfig("AllowedClientIps").Split(',').Any(a => a.Trim() == ip.ToString()))
+                {
+                    LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "拒绝未授权地址的连接：" + ip);
+                    clientSocket.Close();
+                    continue;
+                }
                 allClientSocket.Add(clientSocket);
                 allClientIp.Add(ip.ToString() + ":" + port.ToString());
 
                 //创建用于接收客户端发来的消息的线程
                 Thread threadReceive = new Thread(ReceiveMessage);
+                threadReceive.IsBackground = true;
                 threadReceive.Start(clientSocket);
             }
         }
@@ -89,6 +99,7 @@ namespace irisRefactor.IrisScoket
                 ////字节数组转成字符串
                 string msg = Encoding.UTF8.GetString(byteArr, 0, byteArr.Length);
                 byte[] sendMsg;
+                string reply = "ok";
                 if (msg == "open")
                 {
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "接收到后台的开门指令...");
@@ -115,7 +126,7 @@ namespace irisRefactor.IrisScoket
                         Form2.GetInstance().ReInitializeToSleep();
                     }
 
-                    Thread th = new Thread(updateDatabase);
+                    Thread th = new Thread(() => { lock (dbLock) updateDatabase(); });
                     th.Name = "syncScoket";
                     th.IsBackground = true;
                     th.Start();
@@ -125,31 +136,37 @@ namespace irisRefactor.IrisScoket
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "接收到离线采集端清空命令...");
                     int ret = -1;
 
-                    try
+                    lock (dbLock)
                     {
-                        //连接数据库
-                        ret = DatabaseLocal.OpenDB(ProMemory.appConfig.DbLocalConfig);
-                        if (ret == 0)
+                        try
                         {
-                            //数据库更新
-                            ret = ProMemory.irisSynchDataService.clearTableFromOffline();
+                            //连接数据库
+                            ret = DatabaseLocal.OpenDB(ProMemory.appConfig.DbLocalConfig);
+                            if (ret == 0)
+                            {
+                                //数据库更新
+                                ret = ProMemory.irisSynchDataService.clearTableFromOffline();
+                            }
+                            //更新特征码
+                            ProMemory.proConfig.CodeListMgr.CreateList(ProMemory.irisDataService.getAllIrisCodeLocal());
                         }
-                        //更新特征码
-                        ProMemory.proConfig.CodeListMgr.CreateList(ProMemory.irisDataService.getAllIrisCodeLocal());
-                        DatabaseLocal.CloseDB();
+                        catch (Exception e)
+                        {
+                            ret = -1;
+                            LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "数据库清空失败" + e.Message);
+                        }
+                        finally
+                        {
+                            DatabaseLocal.CloseDB();
+                        }
                     }
-                    catch (Exception e)
-                    {
-                        ret = -1;
-                        LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "数据库清空失败" + e.Message);
-                    }
+                    if (ret != 0) reply = "fail";
                 }
                 else if (msg.Contains("data from offline"))
                 {
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "接收到离线采集端的数据...");
                     ProMemory.isSyning = true;
 
-                    dataFromOffline = msg.Replace("data from offline", "");
                     //暂停采集，由黄灯提示正在更新数据库中
                     ProMemory.IoControllService.setYellowFlash(false);
                     if (ProMemory.formType == "1")
@@ -167,7 +184,7 @@ namespace irisRefactor.IrisScoket
                         Form2.GetInstance().ReInitializeToSleep();
                     }
 
-                    Thread th = new Thread(updateDatabaseFromOffline);
+                    Thread th = new Thread(() => { lock (dbLock) { dataFromOffline = msg.Replace("data from offline", ""); updateDatabaseFromOffline(); } });
                     th.Name = "syncScoketFromOffline";
                     th.IsBackground = true;
                     th.Start();
@@ -175,7 +192,6 @@ namespace irisRefactor.IrisScoket
                 else if (msg.Contains("addPerson:"))
                 {
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "接收到后台的新增人员数据...");
-                    dataFromServer = msg;
                     ProMemory.isSyning = true;
                     //暂停采集，由黄灯提示正在更新数据库中
                     ProMemory.IoControllService.setYellowFlash(false);
@@ -194,7 +210,7 @@ namespace irisRefactor.IrisScoket
                         Form2.GetInstance().ReInitializeToSleep();
                     }
 
-                    Thread th = new Thread(updateDatabaseFromServer);
+                    Thread th = new Thread(() => { lock (dbLock) { dataFromServer = msg; updateDatabaseFromServer(); } });
                     th.Name = "syncScoketFromServer";
                     th.IsBackground = true;
                     th.Start();
@@ -202,17 +218,20 @@ namespace irisRefactor.IrisScoket
                 else if(msg.Contains("addPermission:") || msg.Contains("deletePermission:"))
                 {
                     LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "接收到后台的更新授权数据...");
-                    dataFromServer = msg;
-                    updateDatabaseFromServer();
-                    if(updatePermissionResult != 0)
-                    {                        
-                        myClientSocket.Send(Encoding.ASCII.GetBytes("fail"));
-                        myClientSocket.Close();
-                        return;
+                    lock (dbLock)
+                    {
+                        dataFromServer = msg;
+                        updateDatabaseFromServer();
+                        if(updatePermissionResult != 0)
+                        {                        
+                            myClientSocket.Send(Encoding.ASCII.GetBytes("fail"));
+                            myClientSocket.Close();
+                            return;
+                        }
                     }
                 }
                 ////返回接收到成功数据的标志
-                sendMsg = Encoding.ASCII.GetBytes("ok");
+                sendMsg = Encoding.ASCII.GetBytes(reply);
                 myClientSocket.Send(sendMsg);
             }
             catch (Exception ex)
@@ -248,8 +267,6 @@ namespace irisRefactor.IrisScoket
                 }
                 //更新特征码
                 ProMemory.proConfig.CodeListMgr.CreateList(ProMemory.irisDataService.getAllIrisCodeLocal());               
-                DatabaseServer.CloseDB();
-                DatabaseLocal.CloseDB();
             }
             catch (Exception e)
             {
@@ -259,6 +276,8 @@ namespace irisRefactor.IrisScoket
             }
             finally
             {                
+                DatabaseServer.CloseDB();
+                DatabaseLocal.CloseDB();
                 try
                 {
                     string serverIp = ProMemory.appConfig.DbServerConfig.ServerIp;
@@ -351,7 +370,6 @@ namespace irisRefactor.IrisScoket
                 }
                 //更新特征码
                 ProMemory.proConfig.CodeListMgr.CreateList(ProMemory.irisDataService.getAllIrisCodeLocal());
-                DatabaseLocal.CloseDB();
             }
             catch (Exception e)
             {
@@ -360,6 +378,7 @@ namespace irisRefactor.IrisScoket
             }
             finally
             {
+                DatabaseLocal.CloseDB();
                 if (ret == 0)
                 {
                     if (ProMemory.formType == "1")
@@ -436,7 +455,6 @@ namespace irisRefactor.IrisScoket
                 }
                 //更新特征码
                 ProMemory.proConfig.CodeListMgr.CreateList(ProMemory.irisDataService.getAllIrisCodeLocal());      
-                DatabaseLocal.CloseDB();
             }
             catch (Exception e)
             {
@@ -445,6 +463,7 @@ namespace irisRefactor.IrisScoket
             }
             finally
             {                
+                DatabaseLocal.CloseDB();
                 if (ret == 0)
                 {
                     if (ProMemory.isSyning)
