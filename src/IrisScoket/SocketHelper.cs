@@ -238,7 +238,7 @@ namespace irisRefactor.IrisScoket
             {
                 ////断开与客户端的连接
                 Console.WriteLine(ex.Message);
-                myClientSocket.Shutdown(SocketShutdown.Both);
+                if (myClientSocket.Connected) myClientSocket.Shutdown(SocketShutdown.Both);
                 myClientSocket.Close();
             }
             myClientSocket.Close();
