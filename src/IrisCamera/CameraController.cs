@@ -61,17 +61,14 @@ namespace irisRefactor.IrisCamera
                     DatabaseLocal.CloseDB();
                 }
 
-                if (deviceNum != 0)
-                {
-                    ProMemory.timerCamera.Dispose();
+                ProMemory.timerCamera.Dispose();
 
-                    ProMemory.IoControllService.GreenOff();
-                    ProMemory.IoControllService.RedOff();
-                    ProMemory.IoControllService.YellowOn();
+                ProMemory.IoControllService.GreenOff();
+                ProMemory.IoControllService.RedOff();
+                ProMemory.IoControllService.YellowOn();
 
-                    //创建设备 打开设备 注册回调 开始采集 创建显示线程
-                    ConnectCamera();
-                }
+                //创建设备 打开设备 注册回调 开始采集 创建显示线程
+                ConnectCamera();
 
             }
         }
@@ -141,7 +138,7 @@ namespace irisRefactor.IrisCamera
 
                 //注册异常回调
                 ProMemory.CallBackFunc = new MyCamera.cbExceptiondelegate(getException);
-                int newCallBack = m_pOperator.RegisterExceptionCallBack(ProMemory.CallBackFunc, IntPtr.Zero);              
+                m_pOperator.RegisterExceptionCallBack(ProMemory.CallBackFunc, IntPtr.Zero);              
 
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "CAMERA,START");
                 ContinuousShot_TriggerOff();
@@ -290,10 +287,10 @@ namespace irisRefactor.IrisCamera
                 }
 
                 //显示
-                int nDib = 0;
+                int nDib = MyCamera.MV_OK;
                 if (ProMemory.formType == "1") nDib = m_pOperator.Display(Form1.GetInstance().picLive.Handle); else if (ProMemory.formType == "2") nDib = m_pOperator.Display(Form2.GetInstance().picLive.Handle);
 
-                if (nDib != 0) LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "DISPLAY：FAIEL");
+                if (nDib != MyCamera.MV_OK) LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, "DISPLAY：FAIEL");
                 LogHelper.WriteLog(MethodBase.GetCurrentMethod().DeclaringType, msg);
                 ProMemory.findingEyes = true;
             }
