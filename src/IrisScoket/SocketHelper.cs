@@ -31,7 +31,7 @@ namespace irisRefactor.IrisScoket
         public void start()
         {
             //实例化套接字(IP4寻址地址,流式传输,TCP协议)
-            IPAddress ip = IPAddress.Parse(IPAddress.Any.ToString());
+            IPAddress ip = IPAddress.Any;
             int serverPort = Convert.ToInt32(ProMemory.appConfig.DbServerConfig.ListenPort);
             serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             //创建IP对象
@@ -534,11 +534,10 @@ namespace irisRefactor.IrisScoket
 
         public static void Http(string url, Hashtable header = null, string data = null)
         {
-            string contentType = "application/json;charset=utf-8";
         //建立请求链接
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
-            request.ContentType = string.IsNullOrEmpty(contentType) ? "application/json;charset=utf-8" : contentType;
+            request.ContentType = "application/json;charset=utf-8";
         //请求头键值对
             if (header != null)
             {
@@ -557,11 +556,11 @@ namespace irisRefactor.IrisScoket
             }
         //获取响应数据
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream responseStram = response.GetResponseStream();
-            StreamReader reader = new StreamReader(responseStram, Encoding.GetEncoding("utf-8"));
-            string repsonseStr = reader.ReadToEnd();
+            Stream responseStream = response.GetResponseStream();
+            StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
+            reader.ReadToEnd();
             reader.Close();
-            responseStram.Close();
+            responseStream.Close();
         }
     }
 }
