@@ -8,7 +8,7 @@ namespace irisRefactor.IrisCamera
     /// </summary>
     public class CameraOperator
     {
-        private MyCamera m_pCSI = new MyCamera();
+        private MyCamera m_pMyCamera = new MyCamera();
 
         /// <summary>
         /// 枚举设备
@@ -23,34 +23,34 @@ namespace irisRefactor.IrisCamera
         /// </summary>
         public int Open(ref MyCamera.MV_CC_DEVICE_INFO stDeviceInfo)
         {
-            int nRet = m_pCSI.MV_CC_CreateDevice_NET(ref stDeviceInfo);
+            int nRet = m_pMyCamera.MV_CC_CreateDevice_NET(ref stDeviceInfo);
             if (nRet != MyCamera.MV_OK) return nRet;
-            return m_pCSI.MV_CC_OpenDevice_NET();
+            return m_pMyCamera.MV_CC_OpenDevice_NET();
         }
 
         public int SetEnumValue(string strKey, uint stValue)
         {
-            return m_pCSI.MV_CC_SetEnumValue_NET(strKey, stValue);
+            return m_pMyCamera.MV_CC_SetEnumValue_NET(strKey, stValue);
         }
 
         public int RegisterImageCallBack(MyCamera.cbOutputdelegate CallBackFunc, IntPtr pUser)
         {
-            return m_pCSI.MV_CC_RegisterImageCallBack_NET(CallBackFunc, pUser);
+            return m_pMyCamera.MV_CC_RegisterImageCallBack_NET(CallBackFunc, pUser);
         }
 
         public int RegisterExceptionCallBack(MyCamera.cbExceptiondelegate CallBackFunc, IntPtr pUser)
         {
-            return m_pCSI.MV_CC_RegisterExceptionCallBack_NET(CallBackFunc, pUser);
+            return m_pMyCamera.MV_CC_RegisterExceptionCallBack_NET(CallBackFunc, pUser);
         }
 
         public int StartGrabbing()
         {
-            return m_pCSI.MV_CC_StartGrabbing_NET();
+            return m_pMyCamera.MV_CC_StartGrabbing_NET();
         }
 
         public int StopGrabbing()
         {
-            return m_pCSI.MV_CC_StopGrabbing_NET();
+            return m_pMyCamera.MV_CC_StopGrabbing_NET();
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace irisRefactor.IrisCamera
         /// </summary>
         public int Display(IntPtr hWnd)
         {
-            return m_pCSI.MV_CC_Display_NET(hWnd);
+            return m_pMyCamera.MV_CC_Display_NET(hWnd);
         }
 
         /// <summary>
@@ -66,9 +66,9 @@ namespace irisRefactor.IrisCamera
         /// </summary>
         public int Close()
         {
-            int nRet = m_pCSI.MV_CC_CloseDevice_NET();
+            int nRet = m_pMyCamera.MV_CC_CloseDevice_NET();
             if (nRet != MyCamera.MV_OK) return nRet;
-            return m_pCSI.MV_CC_DestroyDevice_NET();
+            return m_pMyCamera.MV_CC_DestroyDevice_NET();
         }
     }
 }
